@@ -5,6 +5,7 @@ using Microsoft.EntityFrameworkCore;
 using Talrenia.Common.Helpers;
 using Talrenia.Common.EFCore;
 using Talrenia.CodeMaintenance.Data;
+using Talrenia.CodeMaintenance.Models;
 using Talrenia.Common.Models;
 using System;
 using System.Threading.Tasks;

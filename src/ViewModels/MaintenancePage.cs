@@ -1,5 +1,6 @@
 using System;
 using Talrenia.Common.Models;
+using Talrenia.CodeMaintenance.Models;
 
 namespace Talrenia.CodeMaintenance.ViewModels
 {
