@@ -21,6 +21,7 @@ namespace Talrenia.CodeMaintenance.Example
         public int Sequence { get; set; }
     }
 
+    [MaintenancePage(Sequence = 2)]
     public class CodeSize : ICode, ISystemCode
     {
         [Key]
@@ -32,7 +33,7 @@ namespace Talrenia.CodeMaintenance.Example
     }
 
     [MaintenancePage(Hidden = true)]
-    public class CodeSecret : ICode
+    public class CodeSecret : ICode, ISysCode
     {
         [Key]
         public string Code { get; set; }

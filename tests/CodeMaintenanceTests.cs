@@ -40,8 +40,8 @@ namespace Talrenia.CodeMaintenance.Tests
         {
             var pages = this.codes.MaintenancePages;
 
-            Assert.Equal(new[] { "CodeSize", "CodeColor" }, pages.Select(p => p.TableName));
-            Assert.Equal(("Colours", "Products"), (pages[1].DisplayName, pages[1].Category));
+            Assert.Equal(new[] { "CodeColor", "CodeSize" }, pages.Select(p => p.TableName));
+            Assert.Equal(("Colours", "Products"), (pages[0].DisplayName, pages[0].Category));
         }
 
         [Fact]
