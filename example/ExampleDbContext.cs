@@ -10,7 +10,7 @@ using Talrenia.Common.Models;
 
 namespace Talrenia.CodeMaintenance.Example
 {
-    [MaintenancePage(DisplayName = "Colours", Sequence = 1, Category = "Products")]
+    [MaintenancePage(DisplayName = "Colours", Sequence = 1, Category = "Products"), Table("Colours")]
     public class CodeColor : ICode
     {
         [Key, StringLength(5)]
@@ -74,8 +74,8 @@ namespace Talrenia.CodeMaintenance.Example
     }
 
     /// <summary>
-    /// The application's context: a SQLite file, seeded when it is created. Tables are named after
-    /// their classes, as code maintenance expects.
+    /// The application's context: a SQLite file, seeded when it is created. CodeColor's table is
+    /// named Colours; the other tables are named after their classes.
     /// </summary>
     public class ExampleDbContext : DbContext, ICodeMaintenanceDbContext<int>
     {

@@ -165,13 +165,13 @@ namespace Talrenia.CodeMaintenance.Tests
         }
 
         [Fact]
-        public async Task ChangeCodeSavesNewRowThenStopsAtSqlServerQuery()
+        public async Task ChangeCodeStopsAtSqlServerQueryAndUndoesNewRow()
         {
             Exception ex = await Assert.ThrowsAsync<Exception>(() => this.codes.ChangeCode("CodeColor", "CRIMSON", "RED"));
 
             Assert.StartsWith("SQLite Error", ex.Message);
             using ExampleDbContext other = new ExampleDbContext(this.fileName, "tester");
-            Assert.Equal(new[] { "BLUE", "CRIMSON", "RED" }, other.CodeColor.Select(c => c.Code).OrderBy(c => c));
+            Assert.Equal(new[] { "BLUE", "RED" }, other.CodeColor.Select(c => c.Code).OrderBy(c => c));
         }
 
         [Fact]

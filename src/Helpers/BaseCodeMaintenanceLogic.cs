@@ -194,7 +194,7 @@ namespace Talrenia.CodeMaintenance.Helpers
             {
                 Table = table,
                 TableDisplayName = page.DisplayName,
-                Sequence = (await db.ExecuteScalarAsync<int?>("SELECT MAX(Sequence) FROM " + page.TableName))
+                Sequence = (await db.ExecuteScalarAsync<int?>("SELECT MAX(Sequence) FROM " + this.db.Model.FindEntityType(this.GetTableType(table)).GetSchemaQualifiedTableName()))
                             .GetValueOrDefault() + 1,
                 Active = true
             };
@@ -393,7 +393,7 @@ namespace Talrenia.CodeMaintenance.Helpers
                             and convert(sysname,o1.name) = @CodeTableToFind";
 
             Dictionary<string, object> arguments = new Dictionary<string, object>();
-            arguments.Add("@CodeTableToFind", TableName);
+            arguments.Add("@CodeTableToFind", this.db.Model.FindEntityType(this.GetTableType(TableName)).GetTableName());
             arguments.Add("@OldValue", OldCode);
             arguments.Add("@NewValue", NewCode);
             // Checked before any SQL runs, because a null user would make the concatenated
@@ -404,8 +404,8 @@ namespace Talrenia.CodeMaintenance.Helpers
             }
             arguments.Add("@ChangeUser", db.UserName);
 
-            // Every statement is read before any is executed. If one fails partway through, the
-            // earlier updates stay applied, because nothing here opens a transaction.
+            // Every statement is read before any is executed. Nothing here opens a transaction;
+            // ChangeCode runs this inside its own, so a failure there undoes the earlier updates.
             List<SqlForeignKeyQuery> Metadatas = this.db.RawSqlQuery(MetadataSQL,
                                                                         x => new SqlForeignKeyQuery
                                                                         {
@@ -453,6 +453,7 @@ namespace Talrenia.CodeMaintenance.Helpers
                     { 
                         //Really we need to create a new code record and then transition the old code's children to it
                         //Cannot change a primary key at the database level
+                        using var transaction = await this.db.Database.BeginTransactionAsync();
                         object newModel = this.db.Find(tableType, NewCode);
                         // If NewCode already exists, its row is reused as it is and nothing is
                         // copied from the old row. Children are then moved onto that existing
@@ -465,7 +466,7 @@ namespace Talrenia.CodeMaintenance.Helpers
                             // Add, or the insert would collide with the old key.
                             newModel.ReflectionSetValue("Code", NewCode, false);   //override the code property
                             this.db.Add(newModel);
-                            // The new row has to be committed before the foreign keys are
+                            // The new row has to be saved before the foreign keys are
                             // repointed, or the child updates would violate their constraints.
                             this.db.SaveChanges();
                         }
@@ -482,6 +483,7 @@ namespace Talrenia.CodeMaintenance.Helpers
                         //We can keep track of the changes with the ChangeCodeComplete method
                         await this.ChangeCodeComplete(TableName, NewCode, OldCode);
 
+                        await transaction.CommitAsync();
                         success = true;
                     }
                     catch (Exception ex)

@@ -10,6 +10,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Storage;
 
 namespace Talrenia.Common.EFCore
 {
@@ -144,6 +145,7 @@ namespace Talrenia.Common.EFCore
         private static DbCommand CreateCommand(IDbContext db, string sql, Dictionary<string, object> args)
         {
             DbCommand command = db.Database.GetDbConnection().CreateCommand();
+            command.Transaction = db.Database.CurrentTransaction?.GetDbTransaction();
             command.CommandText = sql;
             foreach (KeyValuePair<string, object> arg in args ?? new Dictionary<string, object>())
             {
