@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using System;
 using Talrenia.Common.EFCore;
 using Talrenia.CodeMaintenance.Models;
-using Talrenia.Common.EFCore;
 
 namespace Talrenia.CodeMaintenance.Data
 {

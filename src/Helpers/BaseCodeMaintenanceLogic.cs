@@ -460,7 +460,7 @@ namespace Talrenia.CodeMaintenance.Helpers
                         // record.
                         if (newModel == null)
                         {
-                            newModel = (ICode)Activator.CreateInstance(tableType);
+                            newModel = Activator.CreateInstance(tableType);
                             oldModel.ReflectionCopy(newModel);
                             // The copy brings over the old Code, so it must be overwritten before
                             // Add, or the insert would collide with the old key.
