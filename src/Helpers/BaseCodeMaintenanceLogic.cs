@@ -45,7 +45,7 @@ namespace Talrenia.CodeMaintenance.Helpers
 
             // When both a class and its mapped subclass are found, the subclass is dropped, so
             // each table is represented by its base entity only.
-            Type[] items = allClasses
+            return allClasses
                 .Except(allClasses.Where(t => t.BaseType != null && allClasses.Contains(t.BaseType)))
                 .Select(t => new
                 {
@@ -55,8 +55,6 @@ namespace Talrenia.CodeMaintenance.Helpers
                 .Where(a => !(a.attr?.Hidden ?? false))
                 .Select(a => a.t)
                 .ToArray();
-
-            return items;
         }
 
         public virtual string GetTableQuery(string table)
@@ -75,10 +73,7 @@ namespace Talrenia.CodeMaintenance.Helpers
             }
             // The table name comes from the EF model rather than from the caller, and the caller's
             // string only picks among discovered types.
-            string tablename = mappingInfo.GetSchemaQualifiedTableName();
-
-            string SQL = "SELECT * FROM " + tablename;
-            return SQL;
+            return "SELECT * FROM " + mappingInfo.GetSchemaQualifiedTableName();
         }
 
         public List<MaintenancePage<TKey>> MaintenancePages
@@ -120,7 +115,7 @@ namespace Talrenia.CodeMaintenance.Helpers
                 // (m = t). The result is the attribute-based pages sorted by Sequence and then by
                 // DisplayName.
                 List<MaintenancePage<TKey>> empty = new List<MaintenancePage<TKey>>();
-                List<MaintenancePage<TKey>> result = pages.GroupJoin(empty,
+                return pages.GroupJoin(empty,
                     t => t.TableName,
                     d => d.TableName, (t, _d) => new { t, _d })
                     .SelectMany(a => a._d.DefaultIfEmpty(), (a, d) => new { a, d })
@@ -138,8 +133,6 @@ namespace Talrenia.CodeMaintenance.Helpers
                     .OrderBy(a => a.Sequence)
                     .ThenBy(a => a.DisplayName)
                     .ToList();
-
-                return result;
             }
         }
 
@@ -147,16 +140,12 @@ namespace Talrenia.CodeMaintenance.Helpers
         {
             string SQL = GetTableQuery(table);
 
-            var codes = await this.db.ExecuteReaderAsync<CodeListViewModel>(SQL).ToListAsync();
-
-            return codes;
+            return await this.db.ExecuteReaderAsync<CodeListViewModel>(SQL).ToListAsync();
         }
 
         public virtual IQueryable<T> GetCodes<T>() where T : class, ICode
         {
-            IQueryable<T> codes = this.db.Set<T>().AsQueryable();
-
-            return codes;
+            return this.db.Set<T>().AsQueryable();
         }
 
         public virtual IQueryable GetCodes(Type type)
@@ -177,9 +166,7 @@ namespace Talrenia.CodeMaintenance.Helpers
                 }
 
                 var genericMethod = setMethod.MakeGenericMethod(type);
-                var query = (IQueryable)genericMethod.Invoke(this.db, null);
-
-                return query;
+                return (IQueryable)genericMethod.Invoke(this.db, null);
             }
             catch (Exception ex)
             {
@@ -190,7 +177,7 @@ namespace Talrenia.CodeMaintenance.Helpers
         public virtual async Task<CodeViewModel> NewCode(string table)
         {
             MaintenancePage<TKey> page = this.MaintenancePages.Where(a => a.TableName == table).First();
-            CodeViewModel viewmodel = new CodeViewModel
+            return new CodeViewModel
             {
                 Table = table,
                 TableDisplayName = page.DisplayName,
@@ -198,8 +185,6 @@ namespace Talrenia.CodeMaintenance.Helpers
                             .GetValueOrDefault() + 1,
                 Active = true
             };
-
-            return viewmodel;
         }
 
         public virtual ModelStateTracker ValidateTable(string Table, out Type tableType)
@@ -522,9 +507,7 @@ namespace Talrenia.CodeMaintenance.Helpers
             List<CodeListViewModel> codes = await this.GetCodes(tableName);
 
             // System codes are excluded because ChangeCode refuses to replace them.
-            codes = codes.Where(a => a.SystemCode == false).ToList();
-
-            return codes;
+            return codes.Where(a => a.SystemCode == false).ToList();
         }
 
         public virtual async Task<CheckNewCodeStatus> CheckNewCode(string TableName, string NewCode)
@@ -552,12 +535,12 @@ namespace Talrenia.CodeMaintenance.Helpers
 
                 // This reads column 0 as the code, which relies on Code being the first column
                 // returned by SELECT *. Only the row count matters here, though.
-                List<CodeViewModel> lcvm = await this.db.RawSqlQueryAsync(SQL, x => new CodeViewModel
+                List<CodeViewModel> existingCodes = await this.db.RawSqlQueryAsync(SQL, x => new CodeViewModel
                 {
                     Code = (string)x[0]
                 }, arguments).ToListAsync();
 
-                if (lcvm != null && lcvm.Count > 0)
+                if (existingCodes != null && existingCodes.Count > 0)
                 {
                     return CheckNewCodeStatus.NewCodeAlreadyExists;
                 }
